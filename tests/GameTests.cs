@@ -22,11 +22,15 @@ public class GameTests {
 		return boom;
 	}
 
-	static void Click(float x, float y, int frames) {
-		Engine.Click(x, y);
+	static void Run(int frames) {
 		for (int i = 0; i < frames; i++) {
 			Engine.Frame();
 		}
+	}
+
+	static void Click(float x, float y, int frames) {
+		Engine.Click(x, y);
+		Run(frames);
 	}
 
 	static void ClickOn(Vector3 world, int frames) {
@@ -72,7 +76,7 @@ public class GameTests {
 		// On the ground beside the ball
 		ClickOn(ball.transform.position + new Vector3(0, -6, 5), 140);
 		Assert.False(boom.playerObj.GetComponent<Player>().hasBoom);
-		Click(0, 0, 20);
+		Run(20);
 		AssertInHand(boom);
 		Assert.Same(ball, Tagged("Collect"));
 	}

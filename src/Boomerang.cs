@@ -140,8 +140,7 @@ public class Boomerang : MonoBehaviour {
 		}
 
 		int cnt = 0;
-		// There is no attempt limit. If trees cover every spot within 15 units, this loop never
-		// ends.
+		// If trees cover every spot within 15 units, the 1000th try is taken anyway.
 		while(true) {
 			cnt++;
 			Vector3 pos = new Vector3(Random.Range(-30.0f, 15.0f), 6, Random.Range(-30.0f, 45.0f));
@@ -156,7 +155,7 @@ public class Boomerang : MonoBehaviour {
 				}
 			}
 
-			if (success) {
+			if (success || cnt >= 1000) {
 				Debug.Log("Found collect pos in " + cnt);
 				return Instantiate(collectFab, pos, Quaternion.identity) as Transform;
 			}

@@ -22,9 +22,9 @@ public class Boomerang : MonoBehaviour {
 	private int treeCnt = 0;
 
 	private float fireSpeed = 800;
-	private Vector3 beginPoint = new Vector3(0, 0, 0);
+	private Vector3 beginPoint = Vector3.zero;
 	private Vector3 finalPoint = new Vector3(0, 0, 30);
-	private Vector3 centerPoint = new Vector3(0, 0, 0);
+	private Vector3 centerPoint = Vector3.zero;
 
 	public int iter = 1;
 
